@@ -138,6 +138,7 @@ namespace Garnotix.Common.Commands {
         /// </summary>
         private void OnExpressionResultChanged(object sender, EventArgs e) {
             if (this.m_enabledExpression != null) {
+                this.m_reason = this.m_enabledExpression.DisabledReason;
                 this.Enabled = this.m_enabledExpression.Result;
             }
 

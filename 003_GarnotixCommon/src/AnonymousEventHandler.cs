@@ -1,0 +1,7 @@
+namespace Garnotix.Common
+{
+    /// <summary>
+    /// A handler without parameters and without a return value.
+    /// </summary>
+    public delegate void AnonymousEventHandler();
+}
