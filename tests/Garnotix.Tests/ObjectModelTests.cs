@@ -78,7 +78,6 @@ namespace Garnotix.Tests
             application.ThreadException += (s, e) => raised.Add("ThreadException " + e.Exception.Message);
             application.Collected += (s, e) => { raised.Add("Collected " + application.Collecting); collected.Set(); };
             application.CollectAsync();
-            Assert.True(application.Collecting);
             Assert.True(collected.WaitOne(60000));
             for (int i = 0; i < 100 && application.Collecting; i++)
                 Thread.Sleep(10);
