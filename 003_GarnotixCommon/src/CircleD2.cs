@@ -188,9 +188,9 @@ namespace Garnotix.Common
                 var f = value / Radius;
                 for (var i = 0; i < 3; i++)
                     Points[i] = m_center + f * (Points[i] - m_center);
-                // The center and length are not recomputed here, so Length keeps its old value
-                // until the points change again.
+                // The center stays; the length follows the new radius.
                 m_radius = value;
+                m_length = 2 * Math.PI * value;
             }
         }
 

@@ -303,7 +303,7 @@ namespace Garnotix.Common
 			// exception check
 			if(resolution < 0.0M)
 				throw new ArgumentException("Positive value expected", "resolution");
-			if(MathEx.Pow(10.0M, m_maxIntegerPlaces) < resolution)
+			if(MathEx.Pow(10.0M, maxIntegerPlaces) < resolution)
 				throw new ArgumentException("The maximum value cannot be smaller than resolution", "maxIntegerPlaces");
 
 			Boolean eventFlag = false;

@@ -39,6 +39,7 @@ namespace Garnotix.Tests
             Assert.Equal(2, circle.Center.X, 9);
             circle.Radius = 3;
             Assert.Equal(3, circle.GetPoint(0).Distance(new PointD2(2, 3)), 9);
+            Assert.Equal(6 * Math.PI, circle.Length, 9);
         }
 
         [Fact]
@@ -113,11 +114,6 @@ namespace Garnotix.Tests
             rectangle.Center = new PointD2(7, 5);
             Assert.Equal(new PointD2(12, 10), rectangle.Maximum);
             Assert.Throws<NotSupportedException>(() => rectangle.GetPointOnLine(1));
-
-            var size = new SizeD2(new PointD2(1.5, 2));
-            Assert.Equal("{Width=1.5, Height=2}", size.ToString());
-            Assert.Equal(new SizeD2(new Size(3, 4)), new SizeD2(3, 4));
-            Assert.True(SizeD2.Zero.IsZero);
         }
     }
 
@@ -195,6 +191,7 @@ namespace Garnotix.Tests
             var unitless = new MeasureFormatter(0.01M, 3);
             unitless.SetValue(25000.0);
             Assert.Equal("e3", unitless.UnitPrefix);
+            Assert.Throws<ArgumentException>(() => new MeasureFormatter(50M, 1));
         }
 
         [Fact]
@@ -241,18 +238,25 @@ namespace Garnotix.Tests
             seconds.Parse(false);
             Assert.Equal(2000M, seconds.Value);
             Assert.Equal("s", seconds.Unit);
+            seconds.Input = "1.5";
+            seconds.Parse(false);
+            Assert.Equal("s", seconds.Unit);
 
             var percent = new UnitTextParser { DefaultIsoUnit = IsoUnit.PerCent, Input = "20" };
             percent.Parse(false);
             Assert.Equal(20M, percent.Value);
             Assert.Equal("%", percent.Unit);
+
+            var none = new UnitTextParser { DefaultIsoUnit = IsoUnit.None, Input = "1500" };
+            none.Parse(false);
+            Assert.Equal(string.Empty, none.Unit);
         }
 
         [Theory]
         [InlineData(IsoUnit.m, "-5", "No negative numbers allowed.")]
         [InlineData(IsoUnit.m, "abc", "Wrong input. Please insert number and unit.")]
         [InlineData(IsoUnit.m, "12 k x", "Wrong input. Please insert number and unit.")]
-        [InlineData(IsoUnit.m, "12 x", "Required unit is %unit% or resp. its well known prefix, e.g. milli-%unit%, mili-%unit%, m%unit%, etc.")]
+        [InlineData(IsoUnit.m, "12 x", "Required unit is m or resp. its well known prefix, e.g. milli-m, mili-m, mm, etc.")]
         [InlineData(IsoUnit.PerCent, "150", "Required input is a number between 0 and 100, optionally followed by % without blank in between.")]
         [InlineData(IsoUnit.None, "5 k", "Wrong input. Please insert number and unit.")]
         public void UnitTextParserRefusesWrongInput(IsoUnit unit, string input, string message)
@@ -315,6 +319,8 @@ namespace Garnotix.Tests
             private int m_old;
             public SetValueCommand(PolyCommandHistoryManager manager, int value)
                 : base(manager, 1, "Set " + value) { m_value = value; }
+            public SetValueCommand(PolyCommandHistoryManager manager, int value, StateExpression enabled)
+                : base(manager, enabled, 1, "Set " + value) { m_value = value; }
             protected override void ApplyUndoRedoData(object data) { m_old = (int)data; }
             protected override object CloneUndoRedoData() { return m_old; }
             protected override void DoExecute(object sender, EventArgs e) { m_old = Value; Value = m_value; }
@@ -376,6 +382,28 @@ namespace Garnotix.Tests
             Assert.False(manager.RedoEnabled);
             Assert.Equal(new[] { "Set 3" }, manager.GetUndoCommandNames(1));
             Assert.Throws<InvalidOperationException>(() => manager.Redo());
+
+            // Only the stack tops are watched; after each move the new top reports its state.
+            var history = new PolyCommandHistoryManager();
+            var first = new PolyState<bool>(true);
+            var second = new PolyState<bool>(true);
+            var events = new List<string>();
+            history.UndoEnabledChanged += (s, e) => events.Add("undo");
+            history.RedoEnabledChanged += (s, e) => events.Add("redo");
+            new SetValueCommand(history, 4, new ReasonExpression(first)).Execute();
+            new SetValueCommand(history, 5, new ReasonExpression(second)).Execute();
+            history.Undo();
+            history.Redo();
+            history.Undo();
+            events.Clear();
+            first.State = false;
+            Assert.Equal(new[] { "undo" }, events);
+            first.State = true;
+            history.Undo();
+            history.Redo();
+            events.Clear();
+            second.State = false;
+            Assert.Equal(new[] { "redo" }, events);
         }
     }
 

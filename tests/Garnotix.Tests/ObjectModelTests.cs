@@ -238,7 +238,7 @@ namespace Garnotix.Tests
             Registry.SetValue(TestKey, "Rate", 1);
             List<string> raised = Collect("Broken Registry", "Test Registry");
             Assert.Equal(new[] { "CollectStart", "Collecting Test Registry", "Collecting Broken Registry",
-                "ThreadException Broken Registry: The registry key {0} is invalid.", "Collected True" }, raised);
+                "ThreadException Broken Registry: The registry key  is invalid.", "Collected True" }, raised);
         }
 
         [Fact]

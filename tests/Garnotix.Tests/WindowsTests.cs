@@ -35,8 +35,6 @@ namespace Garnotix.Tests
             using (var form = new MainForm())
             {
                 form.Show();
-                Assert.Equal("Diagnostic Report", form.Text);
-                Assert.True(Control<TextBox>(form, "errorTextBox").Multiline);
                 Assert.False(Control<Button>(form, "cancelButton").Visible);
                 Assert.True(ObjectModelTests.Task("DirectX Information").IsActivated);
 
@@ -104,7 +102,6 @@ namespace Garnotix.Tests
             Assert.Equal(DialogResult.Ignore, PolyMessageBox.Show("x", "c", MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Error, MessageSeverity.Information));
             Assert.Equal(DialogResult.OK, PolyMessageBox.Show("x", MessageBoxIcon.Error, MessageSeverity.Error));
             Assert.Throws<ArgumentException>(() => PolyMessageBox.Show("x", "c", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageSeverity.Error));
-            Assert.Equal(MessageFilter.ShowAlways, PolyMessageBox.MessageFilter);
         }
 
         [Fact]

@@ -65,6 +65,9 @@ namespace Garnotix.Common.Commands {
 
             this.m_redoStack.Push(this.m_undoStack.Pop());
             this.RegisterRedoEnabledEvents(command);
+            if (this.m_undoStack.Count > 0) {
+                this.RegisterUndoEnabledEvents(this.m_undoStack.Peek().Command);
+            }
 
             // These checks run after the move, so the cached flags are compared against the new
             // stack tops.
@@ -94,6 +97,9 @@ namespace Garnotix.Common.Commands {
 
             this.m_undoStack.Push(this.m_redoStack.Pop());
             this.RegisterUndoEnabledEvents(command);
+            if (this.m_redoStack.Count > 0) {
+                this.RegisterRedoEnabledEvents(this.m_redoStack.Peek().Command);
+            }
 
             this.CheckUndoState();
             this.CheckRedoState();
@@ -113,6 +119,9 @@ namespace Garnotix.Common.Commands {
             // Add is called after DoExecute, so the snapshot captures the state after execution.
             // Both struct fields must be set before the local can be pushed.
             history.Parameter = command.CloneUndoRedoData();
+            if (this.m_undoStack.Count > 0) {
+                this.UnRegisterUndoEnabledEvents(this.m_undoStack.Peek().Command);
+            }
             this.m_undoStack.Push(history);
 
             this.RegisterUndoEnabledEvents(command);

@@ -9,6 +9,7 @@ namespace Garnotix.Common.Parser
     public enum IsoUnit
     {
         m = 0,
+        [Description("")]
         None,
         [Description("%")]
         PerCent,

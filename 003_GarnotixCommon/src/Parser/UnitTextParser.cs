@@ -147,6 +147,12 @@ namespace Garnotix.Common.Parser
             set
             {
                 m_defaultIsoUnit = value;
+                // The prefix table depends on the unit, so it is built again for the new one.
+                c_allowedPrefixes.Clear();
+                if (value != IsoUnit.None && value != IsoUnit.PerCent)
+                {
+                    InitializePrefixDictionary();
+                }
             }
         }
 
@@ -339,7 +345,7 @@ namespace Garnotix.Common.Parser
             //check for the unit
             if (!c_allowedPrefixes.ContainsKey(unit))
             {
-                string exception = string.Format(m_cultureInfo, Garnotix.Common.Properties.Resources.WrongUnitPrefix, unit);
+                string exception = Garnotix.Common.Properties.Resources.WrongUnitPrefix.Replace("%unit%", GetDescription(m_defaultIsoUnit));
                 throw new ArgumentException(exception);
             }
             else

@@ -103,7 +103,8 @@ namespace Garnotix.DiagnosticReport.ObjectModel
             {
                 throw new InvalidOperationException (
                     Name + ": " +
-                    Properties.Resources.InvalidRegistryKey);
+                    string.Format(System.Globalization.CultureInfo.CurrentCulture,
+                    Properties.Resources.InvalidRegistryKey, RegKey.KeyName));
             }
             Trace.TraceInformation(
                 "{0}: Retrieving registry key {1}.", 
