@@ -1,10 +1,14 @@
 namespace Garnotix.DiagnosticReport
 {
+    #region Using Directives
+
     using System;
-    using System.Drawing;
     using System.Windows.Forms;
+
     using Garnotix.DiagnosticReport.Properties;
     using Garnotix.Windows;
+
+    #endregion
 
     /// <summary>
     /// Asks for the archive password; closes with OK only when the entered text matches it.
@@ -37,47 +41,67 @@ namespace Garnotix.DiagnosticReport
             passwordTextBox.Focus();
         }
 
+        #region InitializeComponent
+
         private void InitializeComponent()
         {
-            this.passwordLabel = new Label();
-            this.passwordTextBox = new TextBox();
-            this.okButton = new Button();
-            this.cancelButton = new Button();
+            this.passwordLabel = new System.Windows.Forms.Label();
+            this.passwordTextBox = new System.Windows.Forms.TextBox();
+            this.okButton = new System.Windows.Forms.Button();
+            this.cancelButton = new System.Windows.Forms.Button();
             this.SuspendLayout();
+            // 
+            // passwordLabel
+            // 
             this.passwordLabel.AutoSize = true;
-            this.passwordLabel.Location = new Point(12, 15);
+            this.passwordLabel.Location = new System.Drawing.Point(12, 15);
             this.passwordLabel.Name = "passwordLabel";
             this.passwordLabel.Text = Resources.EnterPassword;
-            this.passwordTextBox.Location = new Point(12, 38);
+            // 
+            // passwordTextBox
+            // 
+            this.passwordTextBox.Location = new System.Drawing.Point(12, 38);
             this.passwordTextBox.Name = "passwordTextBox";
-            this.passwordTextBox.Size = new Size(270, 20);
+            this.passwordTextBox.Size = new System.Drawing.Size(270, 20);
             this.passwordTextBox.UseSystemPasswordChar = true;
-            this.okButton.Location = new Point(126, 70);
+            // 
+            // okButton
+            // 
+            this.okButton.Location = new System.Drawing.Point(126, 70);
             this.okButton.Name = "okButton";
-            this.okButton.Size = new Size(75, 25);
+            this.okButton.Size = new System.Drawing.Size(75, 25);
             this.okButton.Text = "OK";
-            this.okButton.Click += new EventHandler(this.OnOkButtonClick);
-            this.cancelButton.DialogResult = DialogResult.Cancel;
-            this.cancelButton.Location = new Point(207, 70);
+            this.okButton.Click += new System.EventHandler(this.OnOkButtonClick);
+            // 
+            // cancelButton
+            // 
+            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.cancelButton.Location = new System.Drawing.Point(207, 70);
             this.cancelButton.Name = "cancelButton";
-            this.cancelButton.Size = new Size(75, 25);
+            this.cancelButton.Size = new System.Drawing.Size(75, 25);
             this.cancelButton.Text = Resources.Cancel;
+            // 
+            // PasswordForm
+            // 
             this.AcceptButton = this.okButton;
             this.CancelButton = this.cancelButton;
-            this.ClientSize = new Size(294, 107);
+            this.ClientSize = new System.Drawing.Size(294, 107);
             this.Controls.Add(this.passwordLabel);
             this.Controls.Add(this.passwordTextBox);
             this.Controls.Add(this.okButton);
             this.Controls.Add(this.cancelButton);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "PasswordForm";
             this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = Resources.SaveData;
             this.ResumeLayout(false);
             this.PerformLayout();
+
         }
+
+        #endregion
     }
 }

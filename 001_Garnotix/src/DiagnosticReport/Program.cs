@@ -1,7 +1,12 @@
 namespace Garnotix.DiagnosticReport
 {
+    #region Using Directives
+
     using System;
+
     using Garnotix.Windows;
+
+    #endregion
 
     internal static class Program
     {

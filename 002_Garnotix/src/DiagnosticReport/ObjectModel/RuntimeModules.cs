@@ -1,5 +1,6 @@
 namespace Garnotix.DiagnosticReport.ObjectModel
 {
+    using System;
     using System.Diagnostics;
     using System.IO;
     using System.Text;
@@ -19,7 +20,7 @@ namespace Garnotix.DiagnosticReport.ObjectModel
             Process[] processes = Process.GetProcessesByName(ProcessName);
             if (processes.Length == 0)
             {
-                Trace.TraceWarning("No process {0} is running.", ProcessName);
+                Trace.TraceWarning("{0}: No process {1} is running.", DateTime.Now, ProcessName);
                 return false;
             }
 
