@@ -183,11 +183,13 @@ namespace Garnotix.Common
             set 
             {
                 // Scales each point about the center by the ratio of new to old radius; going from
-                // radius 2 to 6 moves every point three times as far out. An old radius of 0
-                // divides by zero.
+                // radius 2 to 6 moves every point three times as far out. With an old radius of 0
+                // the points all lie on the center, so they are spread a third of a turn apart.
                 var f = value / Radius;
                 for (var i = 0; i < 3; i++)
-                    Points[i] = m_center + f * (Points[i] - m_center);
+                    Points[i] = m_radius == 0
+                        ? m_center + value * new PointD2(Math.Cos(i * 2 * Math.PI / 3), Math.Sin(i * 2 * Math.PI / 3))
+                        : m_center + f * (Points[i] - m_center);
                 // The center stays; the length follows the new radius.
                 m_radius = value;
                 m_length = 2 * Math.PI * value;

@@ -62,6 +62,11 @@ namespace Garnotix.Common
                 {
                     m_real = m_imaginary = 0;
                 }
+                else if (Abs == 0)
+                {
+                    // A zero number has no phase to keep, so it takes Arg 0: the real part.
+                    m_real = value;
+                }
                 else
                 {
                     // Scaling both parts keeps the phase; e.g. (3, 4) has Abs 5, so setting 10

@@ -220,27 +220,29 @@ namespace Garnotix.Common {
             }
 
             // Each handler gets its own BeginInvoke on the thread pool, so handlers run
-            // concurrently with no defined order. EndInvoke is never called, so an exception
-            // thrown by a handler does not reach the caller.
+            // concurrently with no defined order. EndInvoke at the end passes the first exception
+            // thrown by a handler on to the caller.
             Delegate[] invocationList = del.GetInvocationList();
             List<WaitHandle> waits = new List<WaitHandle>(invocationList.Length);
+            List<IAsyncResult> results = new List<IAsyncResult>(invocationList.Length);
             AsyncRaise raise = InvokeDelegate;
             
             foreach (Delegate handlerDel in invocationList) {
                 IAsyncResult result = raise.BeginInvoke(handlerDel, args, null, null);
+                results.Add(result);
                 waits.Add(result.AsyncWaitHandle);
             }
 
             WaitHandle[] waitHandles = waits.ToArray();
-            // This blocks until every handler has finished. WaitAll throws NotSupportedException
-            // when there are more than 64 handles or when called on an STA thread.
-            WaitHandle.WaitAll(waitHandles);
+            // This blocks until every handler has finished. Each handle is waited for on its own,
+            // as WaitAll refuses more than 64 handles and an STA thread.
+            Array.ForEach(waitHandles, handle => handle.WaitOne());
 
             //release wait handles
             Action<WaitHandle> cleanup = handle => handle.Close();
-            // The handles are closed only after all have been signalled. Closing one earlier would
-            // make WaitAll fail.
+            // The handles are closed only after all have been signalled.
             Array.ForEach(waitHandles, cleanup);
+            results.ForEach(result => raise.EndInvoke(result));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

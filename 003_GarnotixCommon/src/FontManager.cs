@@ -25,7 +25,7 @@ namespace Garnotix.Common
 		//! \param emSize The wanted font size.
 		public static Font CreateFont(FontFamily family, Single emSize)
 		{
-			Font result = Instance.FindResource(delegate(Font f){ return(f.FontFamily == family && f.Size == emSize);});
+			Font result = Instance.FindResource(delegate(Font f){ return(f.FontFamily.Equals(family) && f.Size == emSize);});
 			if(result != null)
 				return(result);
 

@@ -35,8 +35,8 @@ namespace Garnotix.Common
 					|| info.PropertyType == typeof(string))
 				{
 					// A null source value, e.g. an empty Nullable, is not copied, so the target
-					// keeps its own.
-					if( info.CanRead && info.CanWrite && info.GetValue(from, null) != null )
+					// keeps its own. Indexers are skipped, as they have no single value to copy.
+					if( info.CanRead && info.CanWrite && info.GetIndexParameters().Length == 0 && info.GetValue(from, null) != null )
 						info.SetValue(to, info.GetValue(from, null), null);
 				}
 			}
@@ -59,8 +59,10 @@ namespace Garnotix.Common
 				throw(new InvalidOperationException(
 				"The parameter objects have to be of the same type"));
 
-			foreach(FieldInfo info in to.GetType().GetFields(
-				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			// Each class in the hierarchy declares its own private fields.
+			for(Type type = to.GetType(); type != null; type = type.BaseType)
+			foreach(FieldInfo info in type.GetFields(
+				BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				if (info.FieldType.IsValueType
 					|| info.FieldType == typeof(string))

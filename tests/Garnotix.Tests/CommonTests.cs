@@ -51,6 +51,10 @@ namespace Garnotix.Tests
 
             var collinear = new CircleD2(new[] { new PointD2(0, 0), new PointD2(1, 0), new PointD2(2, 0) });
             Assert.True(collinear.Radius > 1000);
+            var point = new CircleD2(new[] { new PointD2(1, 1), new PointD2(1, 1), new PointD2(1, 1) });
+            point.Radius = 2;
+            Assert.Equal(2, point.GetPoint(1).Distance(new PointD2(1, 1)), 9);
+            Assert.Equal(4 * Math.PI, point.Length, 9);
             Assert.Throws<ArgumentException>(() => new CircleD2(new PointD2[2]));
         }
 
@@ -133,6 +137,9 @@ namespace Garnotix.Tests
             Assert.Equal(5, b.Abs);
             b.Abs = 10;
             Assert.Equal(new Complex(6, 8), b);
+            var zero = new Complex();
+            zero.Abs = 3;
+            Assert.Equal(new Complex(3, 0), zero);
             var c = new Complex(2, 0);
             c.Angle = 90;
             Assert.Equal(0, c.Real, 12);
@@ -228,6 +235,11 @@ namespace Garnotix.Tests
             Assert.Equal(2.5M, parser.Value);
             Assert.Equal("cm", parser.Unit);
 
+            parser.Input = "5000 T";
+            parser.Parse(false);
+            Assert.Equal(5000M, parser.Value);
+            Assert.Equal("Tm", parser.Unit);
+
             parser.Input = "-2e3";
             parser.ResetUnit();
             parser.Parse(true);
@@ -271,6 +283,7 @@ namespace Garnotix.Tests
             public bool Verbose { get; set; }
             public string Name { get; set; }
             public double Factor { get; set; }
+            public DayOfWeek Day { get; set; }
         }
 
         [Fact]
@@ -283,8 +296,9 @@ namespace Garnotix.Tests
             {
                 var target = new Target();
                 CommandLineParser.Instance.AssignPropertiesWithArguments(
-                    new[] { "-count:5", "/verbose", "--name=\"some text\"", "-factor=2.5", "-unknown:1", file, "missing.txt" }, target);
-                Assert.Equal(5, target.Count);
+                    new[] { "-count:5", "/verbose", "--name=\"some text\"", "-factor=2.5", "-unknown:1", file, "missing.txt", "-count:6", "-day:Friday" }, target);
+                Assert.Equal(6, target.Count);
+                Assert.Equal(DayOfWeek.Friday, target.Day);
                 Assert.True(target.Verbose);
                 Assert.Equal("some text", target.Name);
                 Assert.Equal(2.5, target.Factor);
@@ -404,6 +418,10 @@ namespace Garnotix.Tests
             events.Clear();
             second.State = false;
             Assert.Equal(new[] { "redo" }, events);
+            first.State = false;
+            events.Clear();
+            new SetValueCommand(history, 6).Execute();
+            Assert.Equal(new[] { "undo" }, events);
         }
     }
 
@@ -519,6 +537,11 @@ namespace Garnotix.Tests
             senders.Clear();
             EventServices.RaiseInParallel(handler, "parallel", EventArgs.Empty);
             Assert.Equal(2, senders.Count);
+            EventHandler many = null;
+            for (int i = 0; i < 65; i++)
+                many += handler;
+            EventServices.RaiseInParallel(many, "many", EventArgs.Empty);
+            Assert.Equal(132, senders.Count);
 
             var done = new CountdownEvent(2);
             EventServices.RaiseAsync((EventHandler)((s, e) => done.Signal()) + ((s, e) => done.Signal()), this, EventArgs.Empty);
@@ -575,6 +598,7 @@ namespace Garnotix.Tests
             private int m_size;
             public int Size { get { return m_size; } set { m_size = value; OnPropertyChanged("Size"); } }
             public string Text { get; set; }
+            public int this[int index] { get { return m_size + index; } set { } }
             public override void CopyFrom(UISettings other) { PolyReflection.CopyValueTypeProperties(other, this); }
         }
 

@@ -97,7 +97,7 @@ namespace Garnotix.Common.Collections {
                 // names, so a duplicated name returns the earliest item. It returns null when
                 // nothing matches.
                 foreach (T el in this) {
-                    if (el.Name == name) {
+                    if (el != null && el.Name == name) {
                         return el;
                     }
                 }
@@ -151,7 +151,7 @@ namespace Garnotix.Common.Collections {
             // The comparison is order-sensitive. [a, b] and [b, a] are not equal.
             for (var i = 0; i < Count; ++i) {
                 T item = this[i];
-                if (!item.Equals(compareCollection[i])) {
+                if (!Equals(item, compareCollection[i])) {
                     return false;
                 }
             }

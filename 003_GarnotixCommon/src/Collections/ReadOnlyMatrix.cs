@@ -44,8 +44,9 @@ namespace Garnotix.Common.Collections
         [SuppressMessage("Microsoft.Performance", "CA1814:PreferJaggedArraysOverMultidimensional", MessageId = "Return")]
         public T[,] ToArray()
         {
-            // Clone is shallow: for reference types the elements themselves are shared.
-            return (T[,])m_data.Clone();
+            // Clone is shallow: for reference types the elements themselves are shared. A null
+            // array reads as empty.
+            return m_data == null ? new T[0, 0] : (T[,])m_data.Clone();
         }
 
         /// <summary>

@@ -220,15 +220,18 @@ namespace Garnotix.Common.Commands {
 
         /// <summary>
         /// Every EnabledChanged from a subscribed command is forwarded as is. Listeners re-read
-        /// RedoEnabled instead of assuming it flipped.
+        /// RedoEnabled instead of assuming it flipped. The cached flag follows, so the next
+        /// CheckRedoState compares against the state the listeners have seen.
         /// </summary>
         private void OnCommandRedoEnabledChanged(object sender, EventArgs e) {
+            this.m_redoAble = this.RedoEnabled;
             if (this.RedoEnabledChanged != null) {
                 this.RedoEnabledChanged(this, e);
             }
         }
 
         private void OnCommandUndoEnabledChanged(object sender, EventArgs e) {
+            this.m_undoAble = this.UndoEnabled;
             if (this.UndoEnabledChanged != null) {
                 this.UndoEnabledChanged(this, e);
             }

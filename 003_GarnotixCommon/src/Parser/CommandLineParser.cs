@@ -88,10 +88,11 @@ namespace Garnotix.Common.Parser
 					String name = m.Groups["name"].Value;
 					String value = m.Groups["value"].Value.Trim(trimChars);
 
+					// A name given twice keeps its last value.
 					if (value.Length > 0)
-						m_processedArguments.Add(name, value);
+						m_processedArguments[name] = value;
 					else
-						m_processedArguments.Add(name, true);
+						m_processedArguments[name] = true;
 				}
 				else if (File.Exists(arg))
 					m_fileNames.Add(Path.GetFullPath(arg));
@@ -156,6 +157,15 @@ namespace Garnotix.Common.Parser
 			if (converter.CanConvertTo(propType))
 			{
 				prop.SetValue(target, converter.ConvertTo(value, propType), null);
+				return;
+			}
+
+			// Else the converter of the property type converts the value, e.g. a text to an enum
+			// or a nullable
+			converter = TypeDescriptor.GetConverter(propType);
+			if (converter.CanConvertFrom(value.GetType()))
+			{
+				prop.SetValue(target, converter.ConvertFrom(null, CultureInfo.InvariantCulture, value), null);
 				return;
 			}
 

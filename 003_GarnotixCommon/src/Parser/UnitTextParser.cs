@@ -317,7 +317,8 @@ namespace Garnotix.Common.Parser
             string restInput = m_input;
             // Strips number and unit from the front. Anything left, e.g. the "x" in "12 k x",
             // makes the input invalid.
-            restInput = restInput.Remove(0, number.Length);
+            restInput = restInput.Remove(0, number.Length - exponent.Length).Trim();
+            restInput = restInput.Remove(0, exponent.Length);
             restInput = restInput.Trim();
             restInput = restInput.Remove(0, unit.Length);
             restInput = restInput.Trim();
@@ -377,6 +378,10 @@ namespace Garnotix.Common.Parser
 
             // Converts to the base unit: 250 with "m" becomes 0.25.
             inputValue = inputValue * prefixExponent;
+
+            // A value that no prefix brings under 1000 keeps the largest one: 5000 T.
+            m_value = inputValue / c_allowedPrefixes["T"];
+            m_unitPrefix = "T";
 
             //now find the adequate unit prefix
             //under the allowence that the value is in besween 1 and 1000
