@@ -125,6 +125,15 @@ namespace Garnotix.Tests
             Assert.Equal(4, Registry.GetValue(TestKey + @"\Service", "TraceLevel", null));
             service.Deactivate();
             Assert.Equal(1, Registry.GetValue(TestKey + @"\Service", "TraceLevel", null));
+
+            // A key that cannot be written puts back the keys written before it.
+            Application.Instance.Dispose();
+            WritePackage(@"<Task xsi:type='ServiceFile'><Name>Half Service</Name><Category>Setup</Category><RegKeys>
+    <KeyValuePair><KeyName>" + TestKey + @"\Service</KeyName><ValueName>TraceLevel</ValueName><Value xsi:type='xsd:int'>4</Value><ValueKind>DWord</ValueKind></KeyValuePair>
+    <KeyValuePair><KeyName>" + TestKey + @"\Service</KeyName></KeyValuePair></RegKeys></Task>");
+            Assert.Throws<InvalidOperationException>(() => Task("Half Service").Activate());
+            Assert.Equal(1, Registry.GetValue(TestKey + @"\Service", "TraceLevel", null));
+            Assert.False(Task("Half Service").IsActivated);
         }
 
         [Fact]

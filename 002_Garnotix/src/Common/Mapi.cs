@@ -45,12 +45,19 @@ namespace Garnotix.Common
             msg.RecipCount = m_recipients.Count;
             msg.Files = AllocateAttachments();
             msg.FileCount = m_attachments.Count;
-            int returnCode = MAPI32NativeMethods.MAPISendMail(m_session, m_winhandle, msg, flags, 0);
-            // CleanUp runs before Reset, because it reads RecipCount and FileCount from the
-            // message, and those match the element counts only while the lists still hold what was
-            // marshalled.
-            CleanUp(msg);
-            Reset();
+            int returnCode;
+            try
+            {
+                returnCode = MAPI32NativeMethods.MAPISendMail(m_session, m_winhandle, msg, flags, 0);
+            }
+            finally
+            {
+                // CleanUp runs before Reset, because it reads RecipCount and FileCount from the
+                // message, and those match the element counts only while the lists still hold what
+                // was marshalled. Both run also when the mail library cannot be called.
+                CleanUp(msg);
+                Reset();
+            }
             // A user cancelling in the mail dialog also counts as success, so only real MAPI
             // errors return false.
             return returnCode == SendMailStatus.SUCCESS_SUCCESS || returnCode == SendMailStatus.MAPI_E_USER_ABORT;

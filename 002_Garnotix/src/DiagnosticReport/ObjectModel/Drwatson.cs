@@ -100,6 +100,8 @@ namespace Garnotix.DiagnosticReport.ObjectModel
 				{
 					Trace.TraceError("{0}: The path {1} could not be created. {2}\r{3} activation failed.",
 						DateTime.Now, path, ex.Message, Name);
+					// The keys added so far are dropped, so a later Activate builds all of them.
+					RegKeys.Clear();
 
 					throw new InvalidOperationException(Properties.Resources.InsufficientUserRights +
 						Environment.NewLine + Properties.Resources.RunAsAdmin, ex );
@@ -136,8 +138,8 @@ namespace Garnotix.DiagnosticReport.ObjectModel
 				RegKeys.Add(regKey);
 			}
 
-			// An exception thrown while creating the directory leaves the keys added so far in
-			// RegKeys; a later Activate then skips building them again.
+			// A directory that may not be created leaves RegKeys empty, so a later Activate builds
+			// the keys again.
 			base.Activate();
 		}
 

@@ -32,6 +32,11 @@ namespace Garnotix.DiagnosticReport.ObjectModel
         /// itself did not exist.
         /// </summary>
         private object m_regKeyValueSave64;
+        /// <summary>
+        /// The kinds of the original values, so each is restored with its own kind.
+        /// </summary>
+        private RegistryValueKind m_regKeyValueKind32;
+        private RegistryValueKind m_regKeyValueKind64;
 
         /// <summary>
         /// Set only after a successful write, so restoring touches only the views this pair has
@@ -253,10 +258,13 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                         // An absent value reads as String.Empty, not null; null stays only when
                         // the key itself could not be opened.
                         this.m_regKeyValueSave32 = regKey.GetValue(this.ValueName, String.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                        // An absent or empty value is deleted on restore and needs no kind.
+                        this.m_regKeyValueKind32 = String.Empty.Equals(this.m_regKeyValueSave32) ? this.ValueKind : regKey.GetValueKind(this.ValueName);
                     }
                     else
                     {
                         this.m_regKeyValueSave64 = regKey.GetValue(this.ValueName, String.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                        this.m_regKeyValueKind64 = String.Empty.Equals(this.m_regKeyValueSave64) ? this.ValueKind : regKey.GetValueKind(this.ValueName);
                     }
                 }
             }
@@ -268,15 +276,25 @@ namespace Garnotix.DiagnosticReport.ObjectModel
         /// <param name="for64Bit">Restores the value in the 64 bit registry view on a 64 bit machine, if set to <c>true</c>. For 32 bit registry view set to <c>false</c>.</param>
         private void RestoreValue(bool for64Bit)
         {
-            if (!for64Bit)
+            // On a 64 bit OS the 32 bit view is restored through the native WOW64 path, as SetValue
+            // wrote it.
+            if (!for64Bit && Application.Is64BitOS())
             {
-                // The restore goes through Registry.SetValue without a view option, so both views
-                // are restored through the same call.
-                Registry.SetValue(this.KeyName, this.ValueName, this.m_regKeyValueSave32, this.ValueKind);
+                using (RegistryKey regKey = this.GetSubKey(true, false))
+                {
+                    if (regKey != null)
+                    {
+                        regKey.SetValue(this.ValueName, this.m_regKeyValueSave32, this.m_regKeyValueKind32);
+                    }
+                }
+            }
+            else if (!for64Bit)
+            {
+                Registry.SetValue(this.KeyName, this.ValueName, this.m_regKeyValueSave32, this.m_regKeyValueKind32);
             }
             else
             {
-                Registry.SetValue(this.KeyName, this.ValueName, this.m_regKeyValueSave64, this.ValueKind);
+                Registry.SetValue(this.KeyName, this.ValueName, this.m_regKeyValueSave64, this.m_regKeyValueKind64);
             }
         }
 
@@ -322,9 +340,10 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 // The text before the first backslash is the root, e.g.
                 // "HKEY_LOCAL_MACHINE\Software\X" gives the root HKEY_LOCAL_MACHINE and the subkey
                 // "Software\X".
+                // A bare root name has no backslash and an empty subkey.
                 Int32 rootKeyLength = m_keyName.IndexOf( '\\' );
-                m_subKey = m_keyName.Substring( rootKeyLength + 1 );
-                String rootKeyName = m_keyName.Substring( 0, rootKeyLength );
+                m_subKey = rootKeyLength < 0 ? String.Empty : m_keyName.Substring( rootKeyLength + 1 );
+                String rootKeyName = rootKeyLength < 0 ? m_keyName : m_keyName.Substring( 0, rootKeyLength );
                 Int32 index = rootKeyNames.IndexOf( rootKeyName );
                 if ( index < 0 )
                 {

@@ -113,7 +113,9 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                         "{2}\r{3} activation failed.", DateTime.Now, regKey.KeyName, ex.Message, Name);
 
                     // Malformed keys abort activation at the first bad entry; keys already set
-                    // before it stay set until Deactivate runs.
+                    // before it are restored by Deactivate, which leaves the task inactive.
+                    IsActivated = true;
+                    Deactivate();
                     throw new InvalidOperationException(Resources.ConfigurationFailure + Environment.NewLine +
                         String.Format(CultureInfo.CurrentCulture, Resources.InvalidRegistryKey,
                         regKey.KeyName), ex);
@@ -125,6 +127,8 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                     // Only the read only case marks the task disabled; a SecurityException
                     // rethrows without disabling it.
                     IsDisabled = true;
+                    IsActivated = true;
+                    Deactivate();
 
                     throw new InvalidOperationException(Resources.InsufficientUserRights +
                         Environment.NewLine + Resources.RunAsAdmin, ex);
@@ -133,6 +137,8 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 {
                     Trace.TraceError("{0}: Registry key {1} could not be modified. {2}" +
                         "\r{3} activation failed.", DateTime.Now, regKey.KeyName, ex.Message, Name);
+                    IsActivated = true;
+                    Deactivate();
 
                     throw new InvalidOperationException(Resources.InsufficientUserRights +
                         Environment.NewLine + Resources.RunAsAdmin, ex);
@@ -141,6 +147,8 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 {
                     // Raised by KeyValuePair.SetValue when name, value name or value is missing;
                     // the task name is prefixed so the message says which task failed.
+                    IsActivated = true;
+                    Deactivate();
                     throw new InvalidOperationException(Name + ": " + ex.Message);
                 }
             }

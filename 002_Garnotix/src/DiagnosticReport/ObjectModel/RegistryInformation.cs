@@ -345,9 +345,10 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 object value = key.GetValue(valueName);
                 if (value != null)
                 {
-                    // Multi-string and binary values print their type name through ToString, not
-                    // their contents.
-                    writer.WriteLine(value.ToString());
+                    // Multi-string values print their strings and binary values their bytes.
+                    string[] strings = value as string[];
+                    byte[] bytes = value as byte[];
+                    writer.WriteLine(strings != null ? String.Join(", ", strings) : bytes != null ? BitConverter.ToString(bytes) : value.ToString());
                 }
                 else
                 {
@@ -456,12 +457,12 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 return null;
             }
 
-            // The handle is passed with ownsHandle false, so disposing the returned key does not
-            // close the native handle opened here.
+            // The handle is passed with ownsHandle true, so disposing the returned key closes the
+            // native handle opened here.
             RegistryKey registryKey = PointerToRegistryKey(
                 (IntPtr)hResult,
                 writable,
-                false,
+                true,
                 parentKey.Name + "\\" + subKeyName);
             return registryKey;
         }
@@ -513,7 +514,7 @@ namespace Garnotix.DiagnosticReport.ObjectModel
             RegistryKey registryKey = PointerToRegistryKey(
                 (IntPtr)hResult,
                 writable,
-                false,
+                true,
                 parentKey.Name + "\\" + subKeyName);
             return registryKey;
         }
