@@ -339,8 +339,8 @@ namespace Garnotix.DiagnosticReport
                 if(dialogResult == DialogResult.Yes)
                 {
                     // Starting explorer.exe with the archive path lets the user look at what was
-                    // saved.
-                    Process.Start("explorer.exe", saveZipFileDialog.FileName);
+                    // saved. The path is quoted, as it may hold spaces.
+                    Process.Start("explorer.exe", "\"" + saveZipFileDialog.FileName + "\"");
                 }
             }
             catch(IOException ioe)
