@@ -34,7 +34,7 @@ namespace Garnotix.Windows
                 // changed there.
                 mainForm.Invoke(
                     (EventHandler)(
-                        (param0, param1) => mainForm.WindowState = FormWindowState.Normal));
+                        (sender, e) => mainForm.WindowState = FormWindowState.Normal));
             }
 
             EventServices.RaiseDelegate(new ParameterlessDelegate(mainForm.Activate));

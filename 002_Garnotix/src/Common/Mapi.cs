@@ -213,7 +213,7 @@ namespace Garnotix.Common
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        [global::System.Runtime.InteropServices.BestFitMapping(false)]
+        [BestFitMapping(false)]
         class MapiMessage
         {
             public int Reserved;

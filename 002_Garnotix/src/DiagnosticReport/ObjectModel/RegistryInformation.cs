@@ -113,13 +113,13 @@ namespace Garnotix.DiagnosticReport.ObjectModel
 
             // The 32-bit view is always read; the 64-bit view only on a 64-bit OS. The task counts
             // as successful if either view was read without denied subkeys.
-            bool success1 = CollectRegistry(false);
-            bool success2 = false;
+            bool success32 = CollectRegistry(false);
+            bool success64 = false;
             if (Application.Is64BitOS())
             {
-                success2 = CollectRegistry(true);
+                success64 = CollectRegistry(true);
             }
-            return success1 || success2;
+            return success32 || success64;
         }
 
         private bool CollectRegistry(bool for64Bit)
@@ -363,13 +363,11 @@ namespace Garnotix.DiagnosticReport.ObjectModel
         /// </summary>
         private static IntPtr GetRegistryKeyHandle(RegistryKey registryKey)
         {
-            Type type = typeof(RegistryKey);
-            FieldInfo hkeyField = type.GetField("hkey", BindingFlags.NonPublic | BindingFlags.Instance);
-            System.Runtime.InteropServices.SafeHandle handle = (System.Runtime.InteropServices.SafeHandle)hkeyField.GetValue(registryKey);
+            FieldInfo hkeyField = typeof(RegistryKey).GetField("hkey", BindingFlags.NonPublic | BindingFlags.Instance);
+            SafeHandle handle = (SafeHandle)hkeyField.GetValue(registryKey);
             // The returned raw handle stays owned by registryKey, which must stay open while the
             // handle is used.
-            IntPtr hkey = handle.DangerousGetHandle();
-            return hkey;
+            return handle.DangerousGetHandle();
         }
 
         /// <summary>
@@ -392,7 +390,7 @@ namespace Garnotix.DiagnosticReport.ObjectModel
             Type handleType = typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid).Assembly.
                 GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
             object safeRegistryHandle = handleType.GetConstructor(
-                nonpublicInstance, null, new[] { typeof(System.IntPtr), typeof(bool) }, null).Invoke(
+                nonpublicInstance, null, new[] { typeof(IntPtr), typeof(bool) }, null).Invoke(
                 new object[] { hKey, ownsHandle });
 
             // Now create a RegistryKey object for the given SafeRegistryHandle instance.
@@ -442,13 +440,13 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 rights = (int)RegistryRights.WriteKey;
             }
 
-            int hResult;
+            int keyHandle;
             int lResult = UnsafeNativeMethods.RegOpenKeyEx(
                 GetRegistryKeyHandle(parentKey),
                 subKeyName,
                 0,
                 rights | (int)options,
-                out hResult);
+                out keyHandle);
 
             // Any nonzero Win32 error, such as a missing key or denied access, is turned into
             // null.
@@ -459,12 +457,11 @@ namespace Garnotix.DiagnosticReport.ObjectModel
 
             // The handle is passed with ownsHandle true, so disposing the returned key closes the
             // native handle opened here.
-            RegistryKey registryKey = PointerToRegistryKey(
-                (IntPtr)hResult,
+            return PointerToRegistryKey(
+                (IntPtr)keyHandle,
                 writable,
                 true,
                 parentKey.Name + "\\" + subKeyName);
-            return registryKey;
         }
 
         /// <summary>
@@ -492,7 +489,7 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 rights = (int)RegistryRights.WriteKey;
             }
 
-            int hResult, disposition;
+            int keyHandle, disposition;
             int lResult = UnsafeNativeMethods.RegCreateKeyEx(
                 GetRegistryKeyHandle(parentKey),
                 subKeyName,
@@ -501,7 +498,7 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 0,
                 rights | (int)options,
                 IntPtr.Zero,
-                out hResult,
+                out keyHandle,
                 out disposition);
 
             // A key that did not exist is created here; disposition, which would tell created from
@@ -511,12 +508,11 @@ namespace Garnotix.DiagnosticReport.ObjectModel
                 return null;
             }
 
-            RegistryKey registryKey = PointerToRegistryKey(
-                (IntPtr)hResult,
+            return PointerToRegistryKey(
+                (IntPtr)keyHandle,
                 writable,
                 true,
                 parentKey.Name + "\\" + subKeyName);
-            return registryKey;
         }
 
         /// <summary>
