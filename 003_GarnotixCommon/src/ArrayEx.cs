@@ -19,12 +19,11 @@ namespace Garnotix.Common
                 return null;
             }
 
-            var dt = typeof(D);
             var length = new[] {source.GetLength(0), source.GetLength(1)};
             var lowerBounds = new[] {source.GetLowerBound(0), source.GetLowerBound(1)};
             // Array.CreateInstance is used because a plain new D[,] would always start at index 0
             // and break the shared indexing below.
-            var dest = (D[,]) Array.CreateInstance(dt, length, lowerBounds);
+            var dest = (D[,]) Array.CreateInstance(typeof(D), length, lowerBounds);
 
             // The loops run from lower to upper bound inclusive, so the same index pair addresses
             // both arrays.
@@ -47,7 +46,6 @@ namespace Garnotix.Common
                 return null;
             }
 
-            var dt = typeof(D);
             var length = new[] {source.GetLength(0), source.GetLength(1), source.GetLength(2), source.GetLength(3)};
             // All four lower bounds are copied so that the four-index assignment below hits the
             // same element in both arrays.
@@ -57,7 +55,7 @@ namespace Garnotix.Common
                           source.GetLowerBound(3)
                       };
 
-            var dest = (D[,,,]) Array.CreateInstance(dt, length, lowerBounds);
+            var dest = (D[,,,]) Array.CreateInstance(typeof(D), length, lowerBounds);
 
             for (int xIndex = source.GetLowerBound(0); xIndex <= source.GetUpperBound(0); xIndex++)
             {
@@ -85,11 +83,10 @@ namespace Garnotix.Common
         {
             // Unlike ConvertAll, there is no null check here, so a null source throws on
             // GetLength.
-            var dt = typeof(D);
             var length = new[] {source.GetLength(0), source.GetLength(1), 1};
             var lowerBounds = new[] {source.GetLowerBound(0), source.GetLowerBound(1), 0};
 
-            var dest = (D[,,]) Array.CreateInstance(dt, length, lowerBounds);
+            var dest = (D[,,]) Array.CreateInstance(typeof(D), length, lowerBounds);
 
             for (int xIndex = source.GetLowerBound(0); xIndex <= source.GetUpperBound(0); xIndex++)
             {
@@ -109,11 +106,10 @@ namespace Garnotix.Common
         [SuppressMessage("Microsoft.Performance", "CA1814:PreferJaggedArraysOverMultidimensional", MessageId = "0#")]
         public static D[,,,] ConvertAll3D4D<S, D>(S[,,] source, Converter<S, D> converter)
         {
-            var dt = typeof(D);
             var length = new[] {source.GetLength(0), source.GetLength(1), source.GetLength(2), 1};
             var lowerBounds = new[] {source.GetLowerBound(0), source.GetLowerBound(1), source.GetLowerBound(2), 0};
 
-            var dest = (D[,,,]) Array.CreateInstance(dt, length, lowerBounds);
+            var dest = (D[,,,]) Array.CreateInstance(typeof(D), length, lowerBounds);
 
             for (int xIndex = source.GetLowerBound(0); xIndex <= source.GetUpperBound(0); xIndex++)
             {

@@ -283,8 +283,7 @@ namespace Garnotix.Common
             var center = Center;
             // The angle is measured from the positive X axis; an angle of 0 gives the point at
             // center plus (Radius, 0).
-            var res = new PointD2(center.X + Radius * Math.Cos(angle), Center.Y + Radius * Math.Sin(angle));
-            return res;
+            return new PointD2(center.X + Radius * Math.Cos(angle), Center.Y + Radius * Math.Sin(angle));
         }
 
         public PointD2 GetPointOnLineDegree(double angle)

@@ -154,10 +154,8 @@ namespace Garnotix.Common
                 throw new ArgumentNullException("first");
             if (second == null)
                 throw new ArgumentNullException("second");
-            bool result = false;
             // Exact double comparison with no tolerance; a NaN part never compares equal.
-            result = first.m_real == second.m_real && first.m_imaginary == second.m_imaginary;
-            return result;
+            return first.m_real == second.m_real && first.m_imaginary == second.m_imaginary;
         }
 
         public static bool operator !=(Complex first, Complex second)

@@ -238,10 +238,8 @@ namespace Garnotix.Common {
             // as WaitAll refuses more than 64 handles and an STA thread.
             Array.ForEach(waitHandles, handle => handle.WaitOne());
 
-            //release wait handles
-            Action<WaitHandle> cleanup = handle => handle.Close();
-            // The handles are closed only after all have been signalled.
-            Array.ForEach(waitHandles, cleanup);
+            // The wait handles are released only after all have been signalled.
+            Array.ForEach(waitHandles, handle => handle.Close());
             results.ForEach(result => raise.EndInvoke(result));
         }
 

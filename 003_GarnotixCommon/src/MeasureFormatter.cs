@@ -51,10 +51,7 @@ namespace Garnotix.Common
 		{
 			get
 			{
-				// Calculate value
-				Decimal value = this.GetRoundedValue(m_value);
-
-				return(value);
+				return(this.GetRoundedValue(m_value));
 			}
 		}
 
@@ -242,7 +239,7 @@ namespace Garnotix.Common
 			// shift up until the maximum integer places are reached
 			while(currentExponentValue < MathEx.Pow(10.0M, m_maxIntegerPlaces))
 			{
-				currentExponentValue = currentExponentValue * (decimal)1000.0;
+				currentExponentValue = currentExponentValue * 1000M;
 				m_exponent -= 3;
 			}
 
@@ -250,7 +247,7 @@ namespace Garnotix.Common
 			while(true)
 			{
 				// shift exponent by 3 digits to next unit
-				currentExponentValue = currentExponentValue / (decimal)1000.0;
+				currentExponentValue = currentExponentValue / 1000M;
 				m_exponent += 3;
               
 				// go on shifting while the value is still too big.

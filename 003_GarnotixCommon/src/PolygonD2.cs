@@ -61,14 +61,14 @@ namespace Garnotix.Common
 		    PointD2 q = this.GetPoint(this.PointCount - 1);
 		    // Winding-number test by quadrants around the point: 0 right-above, 1 left-above, 2
 		    // left-below, 3 right-below. An equal x counts as left and an equal y as below.
-		    int Qualif = (q.X > point.X ? 0 : 1) ^ (q.Y > point.Y ? 0 : 3);
+		    int previousQuadrant = (q.X > point.X ? 0 : 1) ^ (q.Y > point.Y ? 0 : 3);
 
 		    int windnum=0;
 		    for (int i=0; i<this.PointCount; i++) {
 		      PointD2 p = this.GetPoint(i);
 
-		      int Quadrant = (p.X > point.X ? 0 : 1) ^ (p.Y > point.Y ? 0 : 3);
-			  int diffquad = Quadrant - Qualif;
+		      int quadrant = (p.X > point.X ? 0 : 1) ^ (p.Y > point.Y ? 0 : 3);
+			  int diffquad = quadrant - previousQuadrant;
 		      // Each edge's quadrant step is brought into the range -1 to 2 quarter turns.
 		      if (diffquad == 3) diffquad = -1;
 		      if (diffquad <= -2) diffquad += 4;
@@ -79,7 +79,7 @@ namespace Garnotix.Common
 		      windnum += diffquad;
 
 		      q = p;
-		      Qualif = Quadrant;
+		      previousQuadrant = quadrant;
 		    }
 
 		    // The sum counts quarter turns, four per winding, so any nonzero total means inside.
@@ -118,9 +118,9 @@ namespace Garnotix.Common
         {
             if (!distance.IsZero)
             {
-                for (int xx = 0; xx < this.Points.Length; xx++)
+                for (int index = 0; index < this.Points.Length; index++)
                 {
-                    this.Points[xx] += distance;
+                    this.Points[index] += distance;
                 }
             }
         }

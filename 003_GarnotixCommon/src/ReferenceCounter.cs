@@ -91,8 +91,7 @@ namespace Garnotix.Common
                 {
                     if (--res.Count == 0)
                     {
-                        T handle = res.Resource;
-                        handle.Dispose();
+                        res.Resource.Dispose();
                         // Removing during the foreach is fine only because the method returns
                         // right away without advancing the enumerator.
                         m_collection.Remove(res);
@@ -167,8 +166,7 @@ namespace Garnotix.Common
                 // references become unusable.
                 foreach (ReferenceCounted res in m_collection)
                 {
-                    T handle = res.Resource;
-                    handle.Dispose();
+                    res.Resource.Dispose();
                 }
                 
                 // The finalizer path leaves the collection alone, since it may already be under

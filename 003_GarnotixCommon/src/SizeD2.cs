@@ -139,12 +139,10 @@ namespace Garnotix.Common
         public override int GetHashCode()
         {
             int hash1, hash2;
-            double m;
-            m = Width;
             //上位ワード
-            hash1 = m.GetHashCode();
+            hash1 = Width.GetHashCode();
             //下位ワード
-            hash2 = ((1.2345 * Height)).GetHashCode();
+            hash2 = (1.2345 * Height).GetHashCode();
             //下位ワードを1bit左に回転して上位ワードと XOR で結合
             hash2 = (hash2 << 1) | (hash2 < 0 ? 1 : 0);
             return hash1 ^ hash2;

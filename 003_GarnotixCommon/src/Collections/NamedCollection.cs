@@ -36,15 +36,14 @@ namespace Garnotix.Common.Collections {
             get {
                 var names = new Collection<string>();
                 foreach (T item in this) {
-                    INamedItem namedItem = item;
                     // A null item contributes string.Empty, so two null items count as a duplicate
                     // name in CheckUniqueness.
-                    if (namedItem == null) {
+                    if (item == null) {
                         names.Add(string.Empty);
                         continue;
                     }
 
-                    names.Add(namedItem.Name);
+                    names.Add(item.Name);
                 }
                 return names;
             }

@@ -31,7 +31,7 @@ namespace Garnotix.Common.Parser
         /// Keys are prefix letters and values are their factors to the base unit. The empty key
         /// stands for no prefix.
         /// </summary>
-        private readonly Dictionary<string, decimal> c_allowedPrefixes = new Dictionary<string, decimal>();
+        private readonly Dictionary<string, decimal> m_allowedPrefixes = new Dictionary<string, decimal>();
         #endregion Private Objects
 
         #region Construction
@@ -102,14 +102,14 @@ namespace Garnotix.Common.Parser
         {
             get
             {
-                if (c_allowedPrefixes == null || c_allowedPrefixes.Count == 0)
+                if (m_allowedPrefixes == null || m_allowedPrefixes.Count == 0)
                 {
                     // Without prefixes the factor is 1.
                     return 1;
                 }
                 decimal val = 0;
                 // A prefix missing from the dictionary leaves the factor at 0.
-                c_allowedPrefixes.TryGetValue(m_unitPrefix, out val);
+                m_allowedPrefixes.TryGetValue(m_unitPrefix, out val);
                 return val;
             }
         }
@@ -148,7 +148,7 @@ namespace Garnotix.Common.Parser
             {
                 m_defaultIsoUnit = value;
                 // The prefix table depends on the unit, so it is built again for the new one.
-                c_allowedPrefixes.Clear();
+                m_allowedPrefixes.Clear();
                 if (value != IsoUnit.None && value != IsoUnit.PerCent)
                 {
                     InitializePrefixDictionary();
@@ -175,7 +175,7 @@ namespace Garnotix.Common.Parser
         public void Parse(Boolean allowNegativeNumbers)
         {
             //no parsing is possible without out prefixes dictionary
-            if (DefaultIsoUnit != IsoUnit.None && DefaultIsoUnit != IsoUnit.PerCent && c_allowedPrefixes.Count < 1)
+            if (DefaultIsoUnit != IsoUnit.None && DefaultIsoUnit != IsoUnit.PerCent && m_allowedPrefixes.Count < 1)
             {
                 throw new InvalidOperationException("The prefix dictionary is not initialized properly.");
             }
@@ -258,18 +258,18 @@ namespace Garnotix.Common.Parser
         {
             // Added smallest factor first, and SetValueAndPrefix relies on this order. "c" exists
             // only for metres.
-            c_allowedPrefixes.Add("f", 0.000000000000001m);
-            c_allowedPrefixes.Add("p", 0.000000000001m);
-            c_allowedPrefixes.Add("n", 0.000000001m);
-            c_allowedPrefixes.Add("µ", 0.000001m);
-            c_allowedPrefixes.Add("m", 0.001m);
+            m_allowedPrefixes.Add("f", 0.000000000000001m);
+            m_allowedPrefixes.Add("p", 0.000000000001m);
+            m_allowedPrefixes.Add("n", 0.000000001m);
+            m_allowedPrefixes.Add("µ", 0.000001m);
+            m_allowedPrefixes.Add("m", 0.001m);
             if (m_defaultIsoUnit == IsoUnit.m)
-                c_allowedPrefixes.Add("c", 0.01m);
-            c_allowedPrefixes.Add(string.Empty, 1m);
-            c_allowedPrefixes.Add("k", 1000m);
-            c_allowedPrefixes.Add("M", 1000000m);
-            c_allowedPrefixes.Add("G", 1000000000m);
-            c_allowedPrefixes.Add("T", 1000000000000m);
+                m_allowedPrefixes.Add("c", 0.01m);
+            m_allowedPrefixes.Add(string.Empty, 1m);
+            m_allowedPrefixes.Add("k", 1000m);
+            m_allowedPrefixes.Add("M", 1000000m);
+            m_allowedPrefixes.Add("G", 1000000000m);
+            m_allowedPrefixes.Add("T", 1000000000000m);
         }
 
         /// <summary>
@@ -280,10 +280,10 @@ namespace Garnotix.Common.Parser
         private void ExtractValues(ref string number, ref string unit, Boolean allowNegativeNumbers)
         {
             // if negative numbers are allowed, then the expression must be preceeded by a minus sign
-            string negativeNumberExpresssion = allowNegativeNumbers ? "[-]?" : string.Empty;
+            string negativeNumberExpression = allowNegativeNumbers ? "[-]?" : string.Empty;
 
             //regular expression = number value (optional '.' and number follow up) with optional following unit prefix string
-            string rgxExp = "^(?<num>(" + negativeNumberExpresssion + @"[0-9]+['.'][0-9]+)|(" + negativeNumberExpresssion + "[0-9]+))(\\s?)(?<exp>([e,E][-][0-9]+)|([e,E][0-9]+))?(\\s?)(?<unit>[a-zA-Zµ%]+)?";
+            string rgxExp = "^(?<num>(" + negativeNumberExpression + @"[0-9]+['.'][0-9]+)|(" + negativeNumberExpression + "[0-9]+))(\\s?)(?<exp>([e,E][-][0-9]+)|([e,E][0-9]+))?(\\s?)(?<unit>[a-zA-Zµ%]+)?";
             // Matches a number with an optional '-' (only when negatives are allowed), an optional
             // fraction, an optional exponent, and a trailing run of letters, µ or % as unit. The
             // pattern is anchored only at the start, so trailing text is checked below.
@@ -344,10 +344,9 @@ namespace Garnotix.Common.Parser
                 return;
             }
             //check for the unit
-            if (!c_allowedPrefixes.ContainsKey(unit))
+            if (!m_allowedPrefixes.ContainsKey(unit))
             {
-                string exception = Garnotix.Common.Properties.Resources.WrongUnitPrefix.Replace("%unit%", GetDescription(m_defaultIsoUnit));
-                throw new ArgumentException(exception);
+                throw new ArgumentException(Garnotix.Common.Properties.Resources.WrongUnitPrefix.Replace("%unit%", GetDescription(m_defaultIsoUnit)));
             }
             else
             {
@@ -374,18 +373,18 @@ namespace Garnotix.Common.Parser
             decimal prefixExponent = 0;
 
             //apply first the expoent of the unit prefix
-            c_allowedPrefixes.TryGetValue(m_unitPrefix, out prefixExponent);
+            m_allowedPrefixes.TryGetValue(m_unitPrefix, out prefixExponent);
 
             // Converts to the base unit: 250 with "m" becomes 0.25.
             inputValue = inputValue * prefixExponent;
 
             // A value that no prefix brings under 1000 keeps the largest one: 5000 T.
-            m_value = inputValue / c_allowedPrefixes["T"];
+            m_value = inputValue / m_allowedPrefixes["T"];
             m_unitPrefix = "T";
 
             //now find the adequate unit prefix
             //under the allowence that the value is in besween 1 and 1000
-            foreach (KeyValuePair<string, decimal> item in c_allowedPrefixes)
+            foreach (KeyValuePair<string, decimal> item in m_allowedPrefixes)
             {
                 decimal newValue = 0;
                 try
